@@ -1,0 +1,7 @@
+namespace ObdeNix.ALPR.UserControls.Models.Common
+{
+    public enum ALPRCountryCode
+    {
+        None
+    }
+}

@@ -1,0 +1,12 @@
+namespace ObdeNix.ALPR.UserControls.Models.Common
+{
+    public class CameraModel
+    {
+        public int Id { get; set; }
+
+        public string CameraName { get; set; }
+
+        // "host" hoặc "host:port"
+        public string IpDomain { get; set; }
+    }
+}

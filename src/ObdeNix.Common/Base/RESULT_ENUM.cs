@@ -1,0 +1,8 @@
+namespace ObdeNix.Common.Base
+{
+    public enum RESULT_ENUM
+    {
+        SUCCESS,
+        FAILED
+    }
+}
