@@ -46,8 +46,7 @@ class Handler(BaseHTTPRequestHandler):
 
 server = ThreadingHTTPServer(('127.0.0.1', 19178), Handler)
 context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
-certificate = os.path.join(os.path.dirname(os.path.abspath(__file__)), 'updates.example.')
-context.load_cert_chain(certificate + 'crt', certificate + 'key')
+context.load_cert_chain('/usr/local/share/ca-certificates/updates.example.crt', '/etc/ssl/private/updates.example.key')
 server.socket = context.wrap_socket(server.socket, server_side=True)
 print('serving', folder, flush=True)
 server.serve_forever()

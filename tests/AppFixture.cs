@@ -46,13 +46,21 @@ namespace ObdeNix.ALPR.Interface.Tests
             _server.OutputDataReceived += (sender, e) => { lock (_serverLines) { _serverLines.Add(e.Data ?? string.Empty); } };
             _server.BeginOutputReadLine();
 
-            UiThread = new Thread(() => typeof(MainForm).Assembly.EntryPoint.Invoke(null, null)) { IsBackground = true };
-            UiThread.SetApartmentState(ApartmentState.STA);
-            UiThread.Start();
-            WaitFor(() => Application.OpenForms.Count > 0);
-            Form = (MainForm)Application.OpenForms[0];
-            Updater = (AutoUpdaterApplication)typeof(MainForm).GetField("_autoUpdater", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
-            WaitFor(() => Lines("query").Count > 0);
+            try
+            {
+                UiThread = new Thread(() => typeof(MainForm).Assembly.EntryPoint.Invoke(null, null)) { IsBackground = true };
+                UiThread.SetApartmentState(ApartmentState.STA);
+                UiThread.Start();
+                WaitFor(() => Application.OpenForms.Count > 0);
+                Form = (MainForm)Application.OpenForms[0];
+                Updater = (AutoUpdaterApplication)typeof(MainForm).GetField("_autoUpdater", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
+                WaitFor(() => Lines("query").Count > 0);
+            }
+            catch
+            {
+                _server.Kill();
+                throw;
+            }
         }
 
         public List<JObject> Lines(string kind)
