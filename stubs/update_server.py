@@ -17,6 +17,8 @@ class Handler(BaseHTTPRequestHandler):
         self.wfile.write(body)
 
     def do_POST(self):
+        if self.path != '/api/app/info':
+            return self.send_error(404)
         info = json.loads(self.rfile.read(int(self.headers['Content-Length'])))
         infos[info['client_id']] = info
         print('info', json.dumps(info), flush=True)
