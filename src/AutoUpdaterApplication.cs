@@ -307,9 +307,11 @@ namespace ObdeNix.ALPR.Interface.AutoUpdater
         {
             try
             {
-                var ramCounter = new PerformanceCounter("Memory", "Available Bytes");
-                var freeRam = ((long)ramCounter.NextValue()).ToString();
-                return $"&ram={freeRam}";
+                using (var ramCounter = new PerformanceCounter("Memory", "Available Bytes"))
+                {
+                    var freeRam = ((long)ramCounter.NextValue()).ToString();
+                    return $"&ram={freeRam}";
+                }
             }
             catch (Exception ex)
             {
@@ -495,6 +497,10 @@ namespace ObdeNix.ALPR.Interface.AutoUpdater
                     AppSettingViewModel.Instance.SaveSettingForce();
 
                     Application.Exit();
+                }
+                else
+                {
+                    Global.StartSupervisorApp(Global.GetAppTitle(false));
                 }
             }
             catch (Exception ex)

@@ -15,8 +15,7 @@ using Xunit;
 
 namespace ObdeNix.ALPR.Interface.Tests
 {
-    // The program as Program starts it (in the test folder, the working one) with an Anydesk id and two cameras (the
-    // first answers), and the update server stand-in on a release folder that the tests write
+    // The program as Program starts it, with an Anydesk id and two cameras (the first answers), and the update server
     public class AppFixture : IDisposable
     {
         private readonly List<string> _serverLines = new List<string>();
@@ -86,7 +85,6 @@ namespace ObdeNix.ALPR.Interface.Tests
             File.Delete(Path.Combine(Folder, "release-1.json"));
         }
 
-        // Một lần kiểm tra tự động: chờ server nhận truy vấn và app xử lý câu trả lời
         public void AutoCheck()
         {
             var count = Lines("query").Count;

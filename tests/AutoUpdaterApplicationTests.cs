@@ -90,7 +90,7 @@ namespace ObdeNix.ALPR.Interface.Tests
         }
 
         [Fact]
-        public void AutoCheck_SkipsOptionalAndPrevented_InstallsMandatoryAndExits()
+        public void AutoCheck_SkipsOptionalAndPrevented_RestartsSupervisorIfDownloadFails_InstallsMandatoryAndExits()
         {
             _app.Release("1.0.0.1", false);
             _app.AutoCheck();
@@ -100,6 +100,14 @@ namespace ObdeNix.ALPR.Interface.Tests
             Global.PreventAutoUpdate = false;
             Thread.Sleep(2000);
             Assert.True(_app.UiThread.IsAlive);
+
+            // Download fails: the supervisor (here the installer) starts again
+            var setup = Path.Combine(_app.Folder, "setup.exe");
+            File.Move(setup, "ObdeNix.ALPR.Supervisor.exe");
+            _app.AutoCheck();
+            AppFixture.WaitFor(() => File.Exists(Path.Combine(_app.Folder, "installed")));
+            File.Move("ObdeNix.ALPR.Supervisor.exe", setup);
+            File.Delete(Path.Combine(_app.Folder, "installed"));
 
             _app.AutoCheck();
             Assert.True(_app.UiThread.Join(30000));

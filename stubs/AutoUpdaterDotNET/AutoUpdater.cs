@@ -5,7 +5,6 @@ using System.IO;
 using System.Net;
 using System.Reflection;
 using System.Threading;
-using System.Windows.Forms;
 
 namespace AutoUpdaterDotNET
 {
@@ -63,12 +62,8 @@ namespace AutoUpdaterDotNET
                 Process.Start(new ProcessStartInfo(installerPath) { UseShellExecute = true, Verb = RunUpdateAsAdmin ? "runas" : "" });
                 return true;
             }
-            catch (Exception ex)
+            catch
             {
-                if (ReportErrors)
-                {
-                    MessageBox.Show(ex.Message, AppTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                }
                 return false;
             }
         }

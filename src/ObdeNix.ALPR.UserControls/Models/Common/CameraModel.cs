@@ -6,7 +6,6 @@ namespace ObdeNix.ALPR.UserControls.Models.Common
 
         public string CameraName { get; set; }
 
-        // "host" hoặc "host:port"
         public string IpDomain { get; set; }
     }
 }
