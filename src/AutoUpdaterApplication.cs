@@ -1,4 +1,5 @@
 using AutoUpdaterDotNET;
+using Newtonsoft.Json;
 using ObdeNix.ALPR.UserControls.Base;
 using ObdeNix.ALPR.UserControls.CustomControls.FormControls;
 using ObdeNix.ALPR.UserControls.Models.Common;
@@ -252,7 +253,7 @@ namespace ObdeNix.ALPR.Interface.AutoUpdater
                     });
                 }
 
-                return JsonConvert2.SerializeObject(lstCams);
+                return JsonConvert.SerializeObject(lstCams);
             }
             catch (Exception ex)
             {
@@ -400,7 +401,7 @@ namespace ObdeNix.ALPR.Interface.AutoUpdater
             if (Global.PreventAutoUpdate && !_isCheckUpdateByUser)
                 return;
 
-            dynamic json = JsonConvert2.DeserializeObject3(args.RemoteData);
+            dynamic json = JsonConvert.DeserializeObject(args.RemoteData);
 
             // Kiểm tra kết quả Api
             if (json == null)

@@ -1,5 +1,5 @@
+using Newtonsoft.Json;
 using ObdeNix.Common.Base;
-using ObdeNix.Common.Helpers;
 using System;
 using System.Net;
 using System.Text;
@@ -15,7 +15,7 @@ namespace ObdeNix.Common.Controllers
                 using (var client = new WebClient { Encoding = Encoding.UTF8 })
                 {
                     client.Headers[HttpRequestHeader.ContentType] = "application/json";
-                    return new RequestResult { Result = RESULT_ENUM.SUCCESS, Data = client.UploadString(url, JsonConvert2.SerializeObject(data)) };
+                    return new RequestResult { Result = RESULT_ENUM.SUCCESS, Data = client.UploadString(url, JsonConvert.SerializeObject(data)) };
                 }
             }
             catch (Exception ex)

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using ObdeNix.ALPR.UserControls.Models.Common;
-using ObdeNix.Common.Helpers;
 using System;
 using System.IO;
 
@@ -32,7 +31,7 @@ namespace ObdeNix.ALPR.UserControls.ViewModels.Setting
         public void SaveSettingForce()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(SettingPath));
-            File.WriteAllText(SettingPath, JsonConvert2.SerializeObject(Setting));
+            File.WriteAllText(SettingPath, JsonConvert.SerializeObject(Setting));
         }
     }
 }

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using ObdeNix.ALPR.UserControls.Models.Common;
-using ObdeNix.Common.Helpers;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,7 +32,7 @@ namespace ObdeNix.ALPR.UserControls.ViewModels.Setting
             CameraViewHeight = height;
 
             Directory.CreateDirectory(Path.GetDirectoryName(SettingPath));
-            File.WriteAllText(SettingPath, JsonConvert2.SerializeObject(this));
+            File.WriteAllText(SettingPath, JsonConvert.SerializeObject(this));
         }
     }
 }
