@@ -360,11 +360,7 @@ namespace ObdeNix.ALPR.Interface.AutoUpdater
                             {
                                 if (line != null)
                                 {
-                                    if (line.StartsWith("ad.anynet.relay.state="))
-                                    {
-                                        var state = line.Replace("ad.anynet.relay.state=", "");
-                                    }
-                                    else if (line.StartsWith("ad.anynet.id="))
+                                    if (line.StartsWith("ad.anynet.id="))
                                     {
                                         id = line.Replace("ad.anynet.id=", "").Replace("-", "");
                                     }
