@@ -323,7 +323,7 @@ namespace ObdeNix.ALPR.Interface.AutoUpdater
 
         private string GetAnydeskId()
         {
-            Boolean captureOutput = false;
+            Boolean isConfFileFound = false;
 
             string currentUserPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             string confFile = Path.Combine(currentUserPath, "Anydesk", "system.conf");
@@ -333,20 +333,20 @@ namespace ObdeNix.ALPR.Interface.AutoUpdater
             }
             else
             {
-                captureOutput = true;
+                isConfFileFound = true;
             }
 
-            if (!captureOutput && !File.Exists(confFile))
+            if (!isConfFileFound && !File.Exists(confFile))
             {
                 confFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), "Anydesk", "system.conf");
-                captureOutput = File.Exists(confFile);
+                isConfFileFound = File.Exists(confFile);
             }
             else
             {
-                captureOutput = true;
+                isConfFileFound = true;
             }
 
-            if (captureOutput)
+            if (isConfFileFound)
             {
                 try
                 {
